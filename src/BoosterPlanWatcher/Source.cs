@@ -1,0 +1,115 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.AccessControl;
+using System.Security.Permissions;
+using System.Security.Principal;
+using System.Threading;
+using Microsoft.Win32;
+using System.Windows.Forms;
+using System.Runtime.CompilerServices;
+using System.CodeDom.Compiler;
+using System.Globalization;
+using System.Resources;
+
+public sealed partial class KeepAwakeForm : Form
+{
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    internal struct PowerBroadcastSetting
+    {
+        public Guid PowerSettingGuid;
+
+        public int DataLength;
+    }
+
+    [DllImport("User32", EntryPoint = "RegisterPowerSettingNotification", CallingConvention = CallingConvention.StdCall)]
+    private static extern IntPtr RegisterPowerSettingNotification(IntPtr hRecipient, ref Guid PowerSettingGuid, int Flags);
+
+    [DllImport("User32", EntryPoint = "UnregisterPowerSettingNotification", CallingConvention = CallingConvention.StdCall)]
+    private static extern bool UnregisterPowerSettingNotification(IntPtr Handle);
+
+    [DllImport("AsmDll.dll", SetLastError = false)]
+    public static extern int AsmAdd(int a, int b);
+    [DllImport("AsmDll2.dll", SetLastError = false)]
+    public static extern int AsmAdd2(int a, int b);
+    [DllImport("Kernel32.DLL", CharSet = CharSet.Auto, SetLastError = true)]
+    public static extern ExecutionState SetThreadExecutionState(ExecutionState esFlags);
+
+    private string version = "1.2.2";
+
+    private System.Windows.Forms.Timer timerR;
+    private AppSettings settings;
+    private IntPtr hPowerSettingChange;
+    private IntPtr hPowerSettingOverlayChange;
+    private IntPtr hPowerSettingSetActive;
+    private IntPtr hPowerSettingFriendlyName;
+    private bool firstrun = false;
+    private bool compleate = false;
+    private bool enablewatcher = false;
+    private TrayMenuBuilder trayMenuBuilder;
+
+    public bool KeepAwakeEnabled = true;
+    public int TimeoutMinutes = 0;
+    public int RemainingSeconds;
+    private bool isclosable;
+
+    private IContainer components;
+    private NotifyIcon notifyIcon1;
+    private ContextMenuStrip contextMenuStrip1;
+    private ToolStripMenuItem Exit;
+    private ToolStripMenuItem slmodeToolStripMenuItem;
+    private Button button_save;
+    private TextBox textBox1;
+    private PictureBox pictureBox1;
+    private ToolStripMenuItem setminToolStripMenuItem;
+    private ToolStripMenuItem setmaxToolStripMenuItem;
+    private ToolStripMenuItem chargebatteryToolStripMenuItem1;
+    private ToolStripMenuItem unchargebatteryToolStripMenuItem1;
+    private ToolStripMenuItem setembwdtoToolStripMenuItem;
+    private ToolStripMenuItem toolStripMenuItem1;
+    private Button disable_balanced;
+    private ToolStripSeparator toolStripSeparator2;
+    private ToolStripSeparator toolStripSeparator1;
+
+    private Guid GUID_POWERSCHEME_PERSONALITY = new Guid(0x245d8541, 0x3943, 0x4422, 0xb0, 0x25, 0x13, 0xa7, 0x84, 0xf6, 0x79, 0xb7);
+    private Guid GUID_MAX_POWER_SAVINGS = new Guid(0xa1841308, 0x3541, 0x4fab, 0xbc, 0x81, 0xf7, 0x15, 0x56, 0xf2, 0x0b, 0x4a);
+    private Guid GUID_MIN_POWER_SAVINGS = new Guid(0x8c5e7fda, 0xe8bf, 0x4a96, 0x9a, 0x85, 0xa6, 0xe2, 0x3a, 0x8c, 0x63, 0x5c);
+    private Guid GUID_TYPICAL_POWER_SAVINGS = new Guid(0x381b4222, 0xf694, 0x41f0, 0x96, 0x85, 0xff, 0x5b, 0xb2, 0x60, 0xdf, 0x2e);
+
+    public KeepAwakeForm()
+    {
+        InitializeComponent();
+    }
+
+    protected override void WndProc(ref Message m)
+    {
+        if (m.Msg == 0x218)
+        {
+            PowerEvents(ref m);
+        }
+        base.WndProc(ref m);
+    }
+
+    protected override void Dispose(bool disposing)
+    {     
+        if (disposing && (components != null))
+        {
+            components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+}
+
+[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
+[DebuggerNonUserCode]
+internal sealed class ResourceStrings
+{
+    private static ResourceManager resourceMan;
+    private static CultureInfo resourceCulture;
+
+    internal ResourceStrings()
+    {
+    }
+}
