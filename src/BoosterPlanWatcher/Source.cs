@@ -30,6 +30,9 @@ public sealed partial class KeepAwakeForm : Form
     [DllImport("User32", EntryPoint = "UnregisterPowerSettingNotification", CallingConvention = CallingConvention.StdCall)]
     private static extern bool UnregisterPowerSettingNotification(IntPtr Handle);
 
+    [DllImport("PowrProf.dll")]
+    private static extern uint PowerSetActiveScheme(IntPtr UserRootPowerKey, ref Guid SchemeGuid);
+
     [DllImport("AsmDll.dll", SetLastError = false)]
     public static extern int AsmAdd(int a, int b);
     [DllImport("AsmDll2.dll", SetLastError = false)]
@@ -83,6 +86,78 @@ public sealed partial class KeepAwakeForm : Form
         InitializeComponent();
     }
 
+    [STAThread]
+    private static void Main()
+    {
+        Application.Run(new KeepAwakeForm());
+    }
+
+    private void InitializeComponent()
+    {
+        components = new Container();
+        slmodeToolStripMenuItem = new ToolStripMenuItem("Keep awake", null, (s, e) => SetKeepAwake(!KeepAwakeEnabled));
+        setminToolStripMenuItem = new ToolStripMenuItem("High performance", null, (s, e) => PowerSetActiveScheme(IntPtr.Zero, ref GUID_MIN_POWER_SAVINGS));
+        setmaxToolStripMenuItem = new ToolStripMenuItem("Power saver", null, (s, e) => PowerSetActiveScheme(IntPtr.Zero, ref GUID_MAX_POWER_SAVINGS));
+        Exit = new ToolStripMenuItem("Exit", null, Exit_Click);
+        contextMenuStrip1 = new ContextMenuStrip(components);
+        contextMenuStrip1.Items.AddRange(new ToolStripItem[] { slmodeToolStripMenuItem, setminToolStripMenuItem, setmaxToolStripMenuItem, Exit });
+        notifyIcon1 = new NotifyIcon(components) { Icon = Icon, ContextMenuStrip = contextMenuStrip1, Visible = true };
+        notifyIcon1.DoubleClick += (s, e) => Show();
+        disable_balanced = new Button { Dock = DockStyle.Top };
+        disable_balanced.Click += (s, e) => SetWatcher(!enablewatcher);
+        Controls.Add(disable_balanced);
+        Text = "BoosterPlanWatcher " + version;
+        Load += KeepAwakeForm_Load;
+        FormClosing += KeepAwakeForm_FormClosing;
+    }
+
+    private void KeepAwakeForm_Load(object sender, EventArgs e)
+    {
+        settings = new AppSettings();
+        trayMenuBuilder = new TrayMenuBuilder();
+        hPowerSettingChange = RegisterPowerSettingNotification(Handle, ref GUID_POWERSCHEME_PERSONALITY, 0);
+        SetWatcher(settings.DisableBalanced);
+        SetKeepAwake(KeepAwakeEnabled);
+    }
+
+    private void SetKeepAwake(bool enabled)
+    {
+        KeepAwakeEnabled = enabled;
+        SetThreadExecutionState(ExecutionState.Continuous | (enabled ? ExecutionState.SystemRequired : 0));
+        trayMenuBuilder.Update(slmodeToolStripMenuItem, this);
+    }
+
+    private void SetWatcher(bool enabled)
+    {
+        enablewatcher = enabled;
+        settings.DisableBalanced = enabled;
+        disable_balanced.Text = enabled ? "Allow Balanced plan" : "Disable Balanced plan";
+    }
+
+    private void PowerEvents(ref Message m)
+    {
+        if ((int)m.WParam == 0x8013 && enablewatcher
+            && ((PowerBroadcastSetting)Marshal.PtrToStructure(m.LParam, typeof(PowerBroadcastSetting))).PowerSettingGuid == GUID_POWERSCHEME_PERSONALITY
+            && (Guid)Marshal.PtrToStructure(m.LParam + 20, typeof(Guid)) == GUID_TYPICAL_POWER_SAVINGS)
+        {
+            PowerSetActiveScheme(IntPtr.Zero, ref GUID_MIN_POWER_SAVINGS);
+        }
+    }
+
+    private void Exit_Click(object sender, EventArgs e)
+    {
+        notifyIcon1.Visible = false;
+        isclosable = true;
+        UnregisterPowerSettingNotification(hPowerSettingChange);
+        Close();
+    }
+
+    private void KeepAwakeForm_FormClosing(object sender, FormClosingEventArgs e)
+    {
+        e.Cancel = !isclosable;
+        Hide();
+    }
+
     protected override void WndProc(ref Message m)
     {
         if (m.Msg == 0x218)
@@ -99,6 +174,32 @@ public sealed partial class KeepAwakeForm : Form
             components.Dispose();
         }
         base.Dispose(disposing);
+    }
+}
+
+[Flags]
+public enum ExecutionState : uint
+{
+    Continuous = 0x80000000,
+    SystemRequired = 0x00000001
+}
+
+internal sealed class TrayMenuBuilder
+{
+    internal void Update(ToolStripMenuItem keepAwakeItem, KeepAwakeForm form)
+    {
+        keepAwakeItem.Checked = form.KeepAwakeEnabled;
+    }
+}
+
+internal sealed class AppSettings
+{
+    private const string KeyName = @"HKEY_CURRENT_USER\Software\BoosterPlanWatcher";
+
+    internal bool DisableBalanced
+    {
+        get { return (int)(Registry.GetValue(KeyName, "DisableBalanced", 0) ?? 0) != 0; }
+        set { Registry.SetValue(KeyName, "DisableBalanced", value ? 1 : 0); }
     }
 }
 
