@@ -99,8 +99,7 @@ public sealed partial class KeepAwakeForm : Form
         setminToolStripMenuItem = new ToolStripMenuItem("High performance", null, (s, e) => PowerSetActiveScheme(IntPtr.Zero, ref GUID_MIN_POWER_SAVINGS));
         setmaxToolStripMenuItem = new ToolStripMenuItem("Power saver", null, (s, e) => PowerSetActiveScheme(IntPtr.Zero, ref GUID_MAX_POWER_SAVINGS));
         Exit = new ToolStripMenuItem("Exit", null, Exit_Click);
-        contextMenuStrip1 = new ContextMenuStrip(components);
-        contextMenuStrip1.Items.AddRange(new ToolStripItem[] { slmodeToolStripMenuItem, setminToolStripMenuItem, setmaxToolStripMenuItem, Exit });
+        contextMenuStrip1 = new ContextMenuStrip(components) { Items = { slmodeToolStripMenuItem, setminToolStripMenuItem, setmaxToolStripMenuItem, Exit } };
         notifyIcon1 = new NotifyIcon(components) { Icon = Icon, ContextMenuStrip = contextMenuStrip1, Visible = true };
         notifyIcon1.DoubleClick += (s, e) => Show();
         disable_balanced = new Button { Dock = DockStyle.Top };
@@ -137,8 +136,8 @@ public sealed partial class KeepAwakeForm : Form
     private void PowerEvents(ref Message m)
     {
         if ((int)m.WParam == 0x8013 && enablewatcher
-            && ((PowerBroadcastSetting)Marshal.PtrToStructure(m.LParam, typeof(PowerBroadcastSetting))).PowerSettingGuid == GUID_POWERSCHEME_PERSONALITY
-            && (Guid)Marshal.PtrToStructure(m.LParam + 20, typeof(Guid)) == GUID_TYPICAL_POWER_SAVINGS)
+            && Marshal.PtrToStructure<PowerBroadcastSetting>(m.LParam).PowerSettingGuid == GUID_POWERSCHEME_PERSONALITY
+            && Marshal.PtrToStructure<Guid>(m.LParam + 20) == GUID_TYPICAL_POWER_SAVINGS)
         {
             PowerSetActiveScheme(IntPtr.Zero, ref GUID_MIN_POWER_SAVINGS);
         }
