@@ -102,9 +102,8 @@ public sealed partial class KeepAwakeForm : Form
         contextMenuStrip1 = new ContextMenuStrip(components) { Items = { slmodeToolStripMenuItem, setminToolStripMenuItem, setmaxToolStripMenuItem, Exit } };
         notifyIcon1 = new NotifyIcon(components) { Icon = Icon, ContextMenuStrip = contextMenuStrip1, Visible = true };
         notifyIcon1.DoubleClick += (s, e) => Show();
-        disable_balanced = new Button { Dock = DockStyle.Top };
+        Controls.Add(disable_balanced = new Button { Dock = DockStyle.Top });
         disable_balanced.Click += (s, e) => SetWatcher(!enablewatcher);
-        Controls.Add(disable_balanced);
         Text = "BoosterPlanWatcher " + version;
         Load += KeepAwakeForm_Load;
         FormClosing += KeepAwakeForm_FormClosing;
@@ -197,7 +196,7 @@ internal sealed class AppSettings
 
     internal bool DisableBalanced
     {
-        get { return (int)(Registry.GetValue(KeyName, "DisableBalanced", 0) ?? 0) != 0; }
+        get { return Equals(Registry.GetValue(KeyName, "DisableBalanced", 0), 1); }
         set { Registry.SetValue(KeyName, "DisableBalanced", value ? 1 : 0); }
     }
 }
