@@ -10,7 +10,7 @@ static void log_call(const char *name, unsigned value)
     fclose(log);
 }
 
-void *RegisterPowerSettingNotification(void *recipient, unsigned *guid, int flags) { log_call(__func__, *guid); return (void *)1; }
+void *RegisterPowerSettingNotification(void *recipient, unsigned *guid) { log_call(__func__, *guid); return (void *)1; }
 int UnregisterPowerSettingNotification(void *handle) { log_call(__func__, (size_t)handle); return 1; }
 unsigned SetThreadExecutionState(unsigned flags) { unsigned previous = state; log_call(__func__, state = flags); return previous; }
 unsigned PowerSetActiveScheme(void *root, unsigned *guid) { log_call(__func__, *guid); return 0; }

@@ -8,21 +8,21 @@ using Xunit;
 
 public class KeepAwakeFormTests
 {
-    private KeepAwakeForm form = new KeepAwakeForm();
+    KeepAwakeForm form = new KeepAwakeForm();
 
     public KeepAwakeFormTests() => form.Show();
 
-    private dynamic Field(string name) => form.GetType().GetTypeInfo().GetDeclaredField(name).GetValue(form);
+    dynamic Field(string name) => form.GetType().GetTypeInfo().GetDeclaredField(name).GetValue(form);
 
-    private static string Last() => File.ReadAllLines("win32.log").Last();
+    static string Last() => File.ReadAllLines("win32.log").Last();
 
-    private string Click(string name)
+    string Click(string name)
     {
         Field(name).PerformClick();
         return Last();
     }
 
-    private string Broadcast(int wParam, string plan = "GUID_TYPICAL_POWER_SAVINGS")
+    string Broadcast(int wParam, string plan = "GUID_TYPICAL_POWER_SAVINGS")
     {
         var p = Marshal.AllocHGlobal(36);
         Marshal.StructureToPtr(Field("GUID_POWERSCHEME_PERSONALITY"), p, false);
