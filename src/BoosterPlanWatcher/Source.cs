@@ -152,7 +152,7 @@ public sealed partial class KeepAwakeForm : Form
 
     private void KeepAwakeForm_FormClosing(object sender, FormClosingEventArgs e)
     {
-        e.Cancel = !isclosable;
+        e.Cancel = !isclosable && e.CloseReason == CloseReason.UserClosing;
         Hide();
     }
 
