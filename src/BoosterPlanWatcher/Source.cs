@@ -49,7 +49,7 @@ public sealed partial class KeepAwakeForm : Form
     private IntPtr hPowerSettingSetActive;
     private IntPtr hPowerSettingFriendlyName;
     private bool firstrun = false;
-    private bool compleate = false;
+    private bool complete = false;
     private bool enablewatcher = false;
     private TrayMenuBuilder trayMenuBuilder;
 
